@@ -89,52 +89,31 @@ namespace OpenDotNetFtpLib
 
         void Upload(String localDirectory, String localFileName, String remoteDirectory, String remoteFileName, Boolean resume)
         {
-            lock (transferLock)
+            Transfer(() =>
             {
-                aborted = false;
-                TransmissionState state = TransmissionState.Failed;
-                try
+                using (FileStream localStream = File.OpenRead(Path.Combine(localDirectory, localFileName)))
                 {
-                    using (FileStream localStream = File.OpenRead(Path.Combine(localDirectory, localFileName)))
+                    OnUploadProgressChanged(TransmissionState.DirectoryProofing, 0, localStream.Length);
+                    if (!DirectoryExists(remoteDirectory))
                     {
-                        OnUploadProgressChanged(TransmissionState.DirectoryProofing, 0, localStream.Length);
-                        if (!DirectoryExists(remoteDirectory))
+                        OnUploadProgressChanged(TransmissionState.CreatingDirectory, 0, localStream.Length);
+                        String directory = "";
+                        foreach (String part in remoteDirectory.Split('/', StringSplitOptions.RemoveEmptyEntries))
                         {
-                            OnUploadProgressChanged(TransmissionState.CreatingDirectory, 0, localStream.Length);
-                            String directory = "";
-                            foreach (String part in remoteDirectory.Split('/', StringSplitOptions.RemoveEmptyEntries))
-                            {
-                                directory += "/" + part;
-                                if (!DirectoryExists(directory))
-                                    CreateRequest(directory, WebRequestMethods.Ftp.MakeDirectory).GetResponse().Close();
-                            }
+                            directory += "/" + part;
+                            if (!DirectoryExists(directory))
+                                CreateRequest(directory, WebRequestMethods.Ftp.MakeDirectory).GetResponse().Close();
                         }
-
-                        String remotePath = remoteDirectory + "/" + remoteFileName;
-                        localStream.Position = resume ? GetFileSize(remotePath) : 0;
-                        FtpWebRequest request = CreateRequest(remotePath, resume ? WebRequestMethods.Ftp.AppendFile : WebRequestMethods.Ftp.UploadFile);
-                        using (Stream requestStream = request.GetRequestStream())
-                        {
-                            Byte[] buffer = new Byte[BlockSize];
-                            Int32 count;
-                            while (!aborted && (count = localStream.Read(buffer, 0, buffer.Length)) > 0)
-                            {
-                                requestStream.Write(buffer, 0, count);
-                                OnUploadProgressChanged(TransmissionState.Uploading, localStream.Position, localStream.Length);
-                            }
-                        }
-                        request.GetResponse().Close();
-                        state = TransmissionState.Completed;
                     }
-                }
-                catch (Exception)
-                {
-                    //the failed state is reported through UploadFileCompleted
-                }
 
-                if (!aborted)
-                    UploadFileCompleted?.Invoke(this, new UploadFileCompletedEventLibArgs { TransmissionState = state });
-            }
+                    String remotePath = remoteDirectory + "/" + remoteFileName;
+                    localStream.Position = resume ? GetFileSize(remotePath) : 0;
+                    FtpWebRequest request = CreateRequest(remotePath, resume ? WebRequestMethods.Ftp.AppendFile : WebRequestMethods.Ftp.UploadFile);
+                    using (Stream requestStream = request.GetRequestStream())
+                        Copy(localStream, requestStream, () => OnUploadProgressChanged(TransmissionState.Uploading, localStream.Position, localStream.Length));
+                    request.GetResponse().Close();
+                }
+            }, state => UploadFileCompleted?.Invoke(this, new UploadFileCompletedEventLibArgs { TransmissionState = state }));
         }
 
         void OnUploadProgressChanged(TransmissionState state, Int64 bytesSent, Int64 totalBytesToSend)
@@ -171,43 +150,23 @@ namespace OpenDotNetFtpLib
 
         void Download(String localDirectory, String localFileName, String remoteDirectory, String remoteFileName, Boolean resume)
         {
-            lock (transferLock)
+            Transfer(() =>
             {
-                aborted = false;
-                TransmissionState state = TransmissionState.Failed;
-                try
+                String remotePath = remoteDirectory + "/" + remoteFileName;
+                Int64 totalBytes = GetFileSize(remotePath);
+                using (FileStream localStream = new FileStream(Path.Combine(localDirectory, localFileName), resume ? FileMode.Append : FileMode.Create))
                 {
-                    String remotePath = remoteDirectory + "/" + remoteFileName;
-                    Int64 totalBytes = GetFileSize(remotePath);
-                    using (FileStream localStream = new FileStream(Path.Combine(localDirectory, localFileName), resume ? FileMode.Append : FileMode.Create))
+                    FtpWebRequest request = CreateRequest(remotePath, WebRequestMethods.Ftp.DownloadFile);
+                    request.ContentOffset = localStream.Length;
+                    using (WebResponse response = request.GetResponse())
+                    using (Stream responseStream = response.GetResponseStream())
                     {
-                        FtpWebRequest request = CreateRequest(remotePath, WebRequestMethods.Ftp.DownloadFile);
-                        request.ContentOffset = localStream.Length;
-                        using (WebResponse response = request.GetResponse())
-                        using (Stream responseStream = response.GetResponseStream())
-                        {
-                            Byte[] buffer = new Byte[BlockSize];
-                            Int32 count;
-                            while (!aborted && (count = responseStream.Read(buffer, 0, buffer.Length)) > 0)
-                            {
-                                localStream.Write(buffer, 0, count);
-                                DownloadProgressChanged?.Invoke(this, new DownloadProgressChangedLibArgs { BytesReceived = localStream.Length, TotalBytesReceived = totalBytes, Procent = (Int32)(localStream.Length * 100 / totalBytes) });
-                            }
-
-                            if (aborted)
-                                request.Abort();
-                        }
+                        Copy(responseStream, localStream, () => DownloadProgressChanged?.Invoke(this, new DownloadProgressChangedLibArgs { BytesReceived = localStream.Length, TotalBytesReceived = totalBytes, Procent = (Int32)(localStream.Length * 100 / totalBytes) }));
+                        if (aborted)
+                            request.Abort();
                     }
-                    state = TransmissionState.Completed;
                 }
-                catch (Exception)
-                {
-                    //the failed state is reported through DownloadFileCompleted
-                }
-
-                if (!aborted)
-                    DownloadFileCompleted?.Invoke(this, new DownloadFileCompletedEventLibArgs { TransmissionState = state });
-            }
+            }, state => DownloadFileCompleted?.Invoke(this, new DownloadFileCompletedEventLibArgs { TransmissionState = state }));
         }
         #endregion
 
@@ -219,6 +178,43 @@ namespace OpenDotNetFtpLib
         public void Abort()
         {
             aborted = true;
+        }
+        #endregion
+
+        #region Transfer
+
+        //runs one transfer at a time, starting without the abort of the one before,
+        //and reports its end state unless it was aborted
+        void Transfer(Action transfer, Action<TransmissionState> completed)
+        {
+            lock (transferLock)
+            {
+                aborted = false;
+                TransmissionState state = TransmissionState.Failed;
+                try
+                {
+                    transfer();
+                    state = TransmissionState.Completed;
+                }
+                catch (Exception)
+                {
+                    //the failed state is reported through the completed event
+                }
+
+                if (!aborted)
+                    completed(state);
+            }
+        }
+
+        void Copy(Stream source, Stream target, Action blockCopied)
+        {
+            Byte[] buffer = new Byte[BlockSize];
+            Int32 count;
+            while (!aborted && (count = source.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                target.Write(buffer, 0, count);
+                blockCopied();
+            }
         }
         #endregion
 
