@@ -117,17 +117,19 @@ namespace OpenDotNetFtpLib.Tests
         [Fact]
         public void Abort_ThenUploadResumeAsync()
         {
-            //as in the demo, the resume starts before Abort is called: it must wait for the aborted transfer
+            //as in the demo, the resume starts before Abort is called: it must wait for the aborted transfer,
+            //whose thread raises no more progress once aborted
             ManualResetEvent stopped = new ManualResetEvent(false);
             Boolean abortReturned = false, resumedAfterAbort = false;
-            EventHandler<UploadProgressChangedLibArgs> stop = (sender, e) => { if (e.Procent > 10) { stopped.Set(); Thread.Sleep(200); ((FtpClient)sender).Abort(); abortReturned = true; } };
+            Thread abortedThread = null;
+            EventHandler<UploadProgressChangedLibArgs> stop = (sender, e) => { if (e.Procent > 10) { abortedThread = Thread.CurrentThread; stopped.Set(); Thread.Sleep(200); ((FtpClient)sender).Abort(); abortReturned = true; } };
             ftpClient.UploadProgressChanged += stop;
             ftpClient.UploadAsync(folder, "local.bin", "", "uploadResume.bin");
             Assert.True(stopped.WaitOne(30000));
             ftpClient.UploadProgressChanged -= stop;
 
             Int64 firstBytesSent = 0;
-            ftpClient.UploadProgressChanged += (sender, e) => { if (firstBytesSent == 0) { firstBytesSent = e.BytesSent; resumedAfterAbort = abortReturned; } };
+            ftpClient.UploadProgressChanged += (sender, e) => { if (Thread.CurrentThread != abortedThread && firstBytesSent == 0) { firstBytesSent = e.BytesSent; resumedAfterAbort = abortReturned; } };
             ftpClient.UploadResumeAsync(folder, "local.bin", "", "uploadResume.bin");
 
             AssertCompleted("uploadResume.bin");
@@ -160,14 +162,15 @@ namespace OpenDotNetFtpLib.Tests
         {
             ManualResetEvent stopped = new ManualResetEvent(false);
             Boolean abortReturned = false, resumedAfterAbort = false;
-            EventHandler<DownloadProgressChangedLibArgs> stop = (sender, e) => { if (e.Procent > 10) { stopped.Set(); Thread.Sleep(200); ((FtpClient)sender).Abort(); abortReturned = true; } };
+            Thread abortedThread = null;
+            EventHandler<DownloadProgressChangedLibArgs> stop = (sender, e) => { if (e.Procent > 10) { abortedThread = Thread.CurrentThread; stopped.Set(); Thread.Sleep(200); ((FtpClient)sender).Abort(); abortReturned = true; } };
             ftpClient.DownloadProgressChanged += stop;
             ftpClient.DownloadAsync(folder, "downloadResume.bin", "", "local.bin");
             Assert.True(stopped.WaitOne(30000));
             ftpClient.DownloadProgressChanged -= stop;
 
             Int64 firstBytesReceived = 0;
-            ftpClient.DownloadProgressChanged += (sender, e) => { if (firstBytesReceived == 0) { firstBytesReceived = e.BytesReceived; resumedAfterAbort = abortReturned; } };
+            ftpClient.DownloadProgressChanged += (sender, e) => { if (Thread.CurrentThread != abortedThread && firstBytesReceived == 0) { firstBytesReceived = e.BytesReceived; resumedAfterAbort = abortReturned; } };
             ftpClient.DownloadResumeAsync(folder, "downloadResume.bin", "", "local.bin");
 
             AssertCompleted("downloadResume.bin");
